@@ -28,7 +28,7 @@ namespace KNmLannonorServer
             Host host = new Host();
             host.Db.Open();
             new SqliteCommand("create table llamadas(usuario, operacion, datos)", host.Db).ExecuteNonQuery();
-            host.AddServiceEndpoint(typeof(IKNmLannonorWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/KNmLannonorWCF");
+            host.AddServiceEndpoint(typeof(IKNmLannonorWCF), new NetTcpBinding(SecurityMode.Transport), "net.tcp://localhost:" + port + "/KNmLannonorWCF");
             KnownTypesBehavior.Apply(host.Description.Endpoints[0].Contract);
             host.Open();
             return host;
