@@ -7,14 +7,14 @@ using System.ServiceModel.Description;
 
 namespace KactusDiscovery
 {
-    // Opens a channel of contract T to the application server: valueA is host:port, valueB the service's name.
+    // Opens a channel of contract T to net.tcp://address/serviceName on the application server, address being host:port.
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string address, string serviceName)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), new EndpointAddress("net.tcp://" + address + "/" + serviceName));
             KnownTypesBehavior.Apply(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }
