@@ -328,8 +328,7 @@ namespace KNmLannonorBD
         {
             try
             {
-                DateTime dt = com.BuscarFechaServidor();
-                return dt;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException f)
             {
@@ -405,8 +404,7 @@ namespace KNmLannonorBD
             try
             {
                 object[] dataIN = (object[])pDataIN;
-                int retorno = com.GenerarRMT(dataIN);
-                return retorno;
+                return com.GenerarRMT(dataIN);
             }
             catch (FaultException f)
             {
